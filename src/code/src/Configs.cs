@@ -4,7 +4,6 @@ using System.Linq;
 using BepInEx.Configuration;
 using HarmonyLib;
 using Jotunn.Configs;
-using Jotunn.Utils;
 using UnityEngine;
 using Zen.Lib.Config;
 
