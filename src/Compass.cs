@@ -306,6 +306,10 @@ internal class Compass
             return;
         }
 
+        // Shown again at once; the empty radar delay is for shrinking a large compass
+        if (_viewMode == CompassConstants.ViewMode.None)
+            _viewMode = SmallOrLarge;
+
         var minPinCount = isShipOrMount && Plugin.IsZenMapLoaded ? 1 : 0;
 
         if (_radarPinCount <= minPinCount)
