@@ -446,7 +446,7 @@ internal class Compass
             _isDarkMode = false;
         }
 
-        if ((!_isDarkMode && !isDaylight) || inInterior)
+        if (!_isDarkMode && (!isDaylight || inInterior))
         {
             var col = new Color32(0, 127, 255, 255);
             AdjustAmbiance(col);
