@@ -169,7 +169,8 @@ internal static class Program
         var map = Minimap.instance;
         var hud = Hud.instance;
         var root = map.m_mapSmall.transform.Find("ZenCompass_Root");
-        if (!root) return "compass=none";
+        var radar = map.m_pinRootSmall.gameObject.activeSelf ? "on" : "off";
+        if (!root) return $"compass=none pinRoot={map.m_pinRootSmall.parent.name} radar={radar}";
 
         Transform Part(string name) => root.Find("compass_" + name);
         string Angle(Transform t) => (MathF.Round(t.eulerAngles.z, 1) % 360).ToString("0.0");
@@ -190,7 +191,7 @@ internal static class Program
             ["ring"] = ring.GetComponent<Image>().overrideSprite ? "sun" : "plain",
             ["ringAngle"] = Angle(ring),
             ["ringColor"] = $"{MathF.Round(color.r * 255)},{MathF.Round(color.g * 255)},{MathF.Round(color.b * 255)}",
-            ["radar"] = map.m_pinRootSmall.gameObject.activeSelf ? "on" : "off",
+            ["radar"] = radar,
             ["radarPins"] = icons,
             ["wind"] = hud.m_shipWindIcon.enabled,
             ["shipUnder"] = root.Find(map.m_smallShipMarker.name + "(Clone)").GetComponent<Image>().enabled,
