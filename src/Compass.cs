@@ -187,6 +187,7 @@ internal class Compass
 
         UpdateRotation(isShipCaptain);
         UpdateStatusEffectsPosition();
+        UpdateShipPowerIndicatorPosition();
         UpdateShipIndicator(isShipCaptain);
         UpdateWindVisibility(isShipCaptain);
         UpdateSunPosition();
@@ -478,6 +479,19 @@ internal class Compass
         var loc = hudLoc.position;
 
         loc.x = root.position.x - root.localScale.x * halfCompassSize - hudOffset;
+        hudLoc.position = loc;
+    }
+
+    private static void UpdateShipPowerIndicatorPosition()
+    {
+        if (!Configs.RepositionShipPowerIndicator.Value) return;
+
+        float hudOffset = CompassConstants.ShipPowerHudOffset * Zen.Lib.UI.ScaleFactor * Configs.DisplayScale.Value;
+
+        var hudLoc = Hud.instance.m_shipControlsRoot.transform;
+        var loc = hudLoc.position;
+
+        loc.x = Hud.instance.m_shipWindIndicatorRoot.position.x + hudOffset;
         hudLoc.position = loc;
     }
 

@@ -24,6 +24,7 @@ internal static class CompassConstants
     internal static readonly Vector2 PositionShrink = PositionInit * (RenderScale - ShrinkScale);
 
     internal const float StatusEffectHudOffset = 70f;
+    internal const float ShipPowerHudOffset = 100f; // Right of the wheel's centre
 
     #endregion
 
