@@ -195,6 +195,7 @@ internal static class Program
             ["radarPins"] = icons,
             ["wind"] = hud.m_shipWindIcon.enabled,
             ["shipUnder"] = root.Find(map.m_smallShipMarker.name + "(Clone)").GetComponent<Image>().enabled,
+            ["windRing"] = hud.m_shipWindIndicatorRoot.Find("Circle").gameObject.activeSelf,
             ["shipOver"] = hud.m_shipWindIndicatorRoot.Find("Ship").GetComponent<Image>().enabled,
             ["shipControls"] = hud.m_shipControlsRoot.activeSelf,
             ["shipControlsX"] = hud.m_shipControlsRoot.transform.position.x.ToString("0.0"),
