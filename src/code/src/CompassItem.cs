@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
+using JetBrains.Annotations;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
@@ -136,6 +137,33 @@ internal static class CompassItem
         {
             shared.m_equipDuration = 0f;
             shared.m_itemType = ItemDrop.ItemData.ItemType.Misc;
+        }
+    }
+
+    // What happens to the navigation item when the player dies: into the tombstone, kept, or destroyed
+    [HarmonyPatch(typeof(Player), nameof(Player.OnDeath))]
+    private static class PlayerDeath
+    {
+        private static List<ItemDrop.ItemData> _kept = new();
+
+        [UsedImplicitly]
+        [HarmonyPriority(Priority.First)] // Before the death pin patch looks for an empty inventory
+        private static void Prefix(Player __instance)
+        {
+            if (Configs.PlayerDeath.Value == Configs.DeathRule.Tombstone) return;
+
+            var inventory = __instance.GetInventory();
+            _kept = inventory.GetAllItems().FindAll(item => item.IsNavItem());
+            _kept.ForEach(item => inventory.RemoveItem(item));
+
+            if (Configs.PlayerDeath.Value == Configs.DeathRule.Destroy) _kept.Clear();
+        }
+
+        [UsedImplicitly]
+        private static void Postfix(Player __instance)
+        {
+            _kept.ForEach(item => __instance.GetInventory().AddItem(item));
+            _kept.Clear();
         }
     }
 
