@@ -66,7 +66,7 @@ internal static class Program
         var folder = Path.Combine("BepInEx", "plugins");
         var plugins = Directory.GetFiles(Directory.CreateDirectory(folder).FullName, "*.dll").Select(Assembly.LoadFrom)
             .Prepend(Assembly.Load("ZenCompass"))
-            .SelectMany(assembly => assembly.GetTypes())
+            .SelectMany(assembly => assembly.GetTypes()).Where(type => type.IsSubclassOf(typeof(BaseUnityPlugin)))
             .Select(type => (type, metadata: type.GetCustomAttribute<BepInPlugin>()))
             .Where(plugin => plugin.metadata != null).ToList();
 
