@@ -42,9 +42,9 @@ public class CompassTests
     {
         var game = new GameRun().Run("give ZenCompass", "equip ZenCompass", "pin 0 90", "pin 0 150", "wait 1", "show",
             "set Behavior/Radar Range Percent=300", "wait 1", "show", "map open", "wait 1", "show", "map close",
-            "set Behavior/Radar Range Percent=0", "wait 1", "show", "wait 5", "show");
+            "set Behavior/Radar Range Percent=0", "wait 1", "show", "wait 5", "show", "set Behavior/Shrink When Empty=False", "wait 1", "show");
 
-        Assert.Equal(["on 1 2.0", "on 2 2.0", "on 2 1.0", "off 0 2.0", "off 0 1.0"], Values(game, "radar", "radarPins", "scale"));
+        Assert.Equal(["on 1 2.0", "on 2 2.0", "on 2 1.0", "off 0 2.0", "off 0 1.0", "off 0 2.0"], Values(game, "radar", "radarPins", "scale"));
     }
 
     [Fact]

@@ -46,6 +46,7 @@ public class WeatherTests
 
         Assert.Equal(["sun 255.0 255,255,255", "plain 255.0 0,127,255", "sun 210.0 0,127,255", "plain 210.0 0,127,255", "sun 210.0 255,255,255",
             "sun 36.0 0,127,255"], game.Shows.Select(s => $"{s["ring"]} {s["ringAngle"]} {s["ringColor"]}"));
+        Assert.Equal(7, game.Log.Split("Adjusting ambiance").Length - 1); // once a change of colour
     }
 
     [Fact]
