@@ -49,6 +49,5 @@ internal class Plugin : ZenMod<Plugin>
     {
         _compass?.Shutdown();
         _harmony.UnpatchAll(PluginGUID);
-        PrefabManager.OnVanillaPrefabsAvailable -= AddCraftingItems;
     }
 }

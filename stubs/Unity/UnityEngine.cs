@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine;
 
-public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Delete = 127, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281 }
+public enum KeyCode { None = 0, Backspace = 8, Delete = 127, Insert = 277, Home = 278, End = 279 }
 
 public struct Vector2(float x, float y)
 {
@@ -181,7 +181,6 @@ public class Transform : Component, IEnumerable
     private Vector3 _localEuler;
 
     public Transform parent => _parent;
-    public int childCount => _children.Count;
     public Transform GetChild(int index) => _children[index];
     public Transform Find(string n) => _children.FirstOrDefault(c => c.name == n);
     public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
