@@ -63,8 +63,7 @@ internal static class Program
 
     private static void LoadPlugins()
     {
-        var folder = Path.Combine("BepInEx", "plugins");
-        var plugins = Directory.GetFiles(Directory.CreateDirectory(folder).FullName, "*.dll").Select(Assembly.LoadFrom)
+        var plugins = Directory.GetFiles(Directory.CreateDirectory(Path.Combine("BepInEx", "plugins")).FullName, "*.dll").Select(Assembly.LoadFrom)
             .Prepend(Assembly.Load("ZenCompass"))
             .SelectMany(assembly => assembly.GetTypes()).Where(type => type.IsSubclassOf(typeof(BaseUnityPlugin)))
             .Select(type => (type, metadata: type.GetCustomAttribute<BepInPlugin>()))
