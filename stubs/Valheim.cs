@@ -209,11 +209,11 @@ public class ItemDrop : MonoBehaviour
 
         public class SharedData
         {
-            public string m_name = "", m_description = "";
+            public string m_name = "";
             public ItemType m_itemType;
             public Sprite[] m_icons = [];
             public float m_weight = 1, m_movementModifier, m_equipDuration;
-            public int m_maxStackSize = 1, m_maxQuality = 1, m_variants, m_value;
+            public int m_maxQuality = 1, m_variants, m_value;
             public bool m_teleportable = true, m_useDurability, m_canBeReparied;
             internal SharedData Clone() => (SharedData)MemberwiseClone();
         }

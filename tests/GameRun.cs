@@ -35,6 +35,4 @@ internal class GameRun
     // Each `show` line, as key=value pairs
     public List<Dictionary<string, string>> Shows =>
         Output.Split('\n').Where(l => l.StartsWith("visible=") || l.StartsWith("compass=")).Select(line => line.TrimEnd().Split(' ').Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p[1])).ToList();
-
-    public static Dictionary<string, string> Show(params string[] commands) => new GameRun().Run([.. commands, "show"]).Shows.Last();
 }

@@ -26,8 +26,6 @@ public class CustomItem
 
         var shared = ItemDrop.m_itemData.m_shared;
         shared.m_name = itemConfig.Name;
-        shared.m_description = itemConfig.Description;
-        shared.m_maxStackSize = itemConfig.StackSize;
         shared.m_weight = itemConfig.Weight;
         if (itemConfig.Icons != null) shared.m_icons = itemConfig.Icons;
 
