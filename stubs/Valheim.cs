@@ -294,12 +294,11 @@ public class TombStone : MonoBehaviour
 
     private void Update() => UpdateDespawn();
 
-    // Early returns stay returns, so that the final one is reached only once the tombstone is gone
+    // The periodic despawn check: a looted (empty) tombstone goes
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateDespawn()
     {
-        if (m_inventory.NrOfItems() > 0) return;
-        Destroy(gameObject);
+        if (m_inventory.NrOfItems() == 0) Destroy(gameObject);
     }
 }
 

@@ -21,9 +21,10 @@ public class DeathPinTests
         var plugins = Directory.CreateDirectory(Path.Combine(game.Folder, "BepInEx", "plugins")).FullName;
         if (zenMap) File.Copy(typeof(ZenMapPlugin).Assembly.Location, Path.Combine(plugins, "ZenMap.dll"));
 
-        game.Run($"set Death Pins/Auto Remove Death Pin={autoRemove}", "give Ruby", "pin 2 0 Icon3", "die", "loot", "wait 1", "pins");
+        game.Run($"set Death Pins/Auto Remove Death Pin={autoRemove}", "give Ruby", "pin 2 0 Icon3", "die", "wait 1", "pins", "loot", "wait 1", "pins");
 
-        Assert.Equal(pins, string.Join("|", game.Lines("pin ")));
+        // The pin stays while the tombstone holds items
+        Assert.Equal("pin Icon3 2 0|pin Death 0 0|" + pins, string.Join("|", game.Lines("pin ")));
         Assert.Equal(zenMap, game.Log.Contains("ZenMap is handling death pin cleanup"));
     }
 

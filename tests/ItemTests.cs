@@ -20,15 +20,15 @@ public class ItemTests
     }
 
     [Fact]
-    public void ItemsAreUtilitiesToEquipOrMiscAndCraftToUseOffRemovesTheRecipes()
+    public void ItemsAreUtilitiesToEquipOrMiscAndCraftToUseOffRemovesTheRecipesUntilOn()
     {
         var game = new GameRun().Run("give ZenCompass", "give ZenSunstone", "inventory", "set Crafting/Equip To Use=False", "inventory",
-            "set Crafting/Craft To Use=False", "recipes");
+            "set Crafting/Craft To Use=False", "recipes", "set Crafting/Craft To Use=True", "recipes");
 
         Assert.Equal([
             "item ZenCompass equipped=False type=Utility weight=0.3", "item ZenSunstone equipped=False type=Utility weight=0.3",
             "item ZenCompass equipped=False type=Misc weight=0.3", "item ZenSunstone equipped=False type=Misc weight=0.3"], game.Lines("item "));
-        Assert.Empty(game.Lines("recipe "));
+        Assert.Equal(2, game.Lines("recipe ").Length); // Only after Craft To Use is back on
     }
 
     // The inventory after the death, then after looting the tombstone

@@ -13,7 +13,13 @@ public class ItemManager
     {
         ZNetScene.instance.m_prefabs.Add(customItem.ItemPrefab);
         ObjectDB.instance.m_items.Add(customItem.ItemPrefab);
-        ObjectDB.instance.m_recipes.Add(customItem.Recipe.Recipe);
+        return AddRecipe(customItem.Recipe);
+    }
+
+    public bool AddRecipe(CustomRecipe recipe)
+    {
+        if (ObjectDB.instance.m_recipes.Contains(recipe.Recipe)) return false;
+        ObjectDB.instance.m_recipes.Add(recipe.Recipe);
         return true;
     }
 

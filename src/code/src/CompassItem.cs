@@ -116,6 +116,7 @@ internal static class CompassItem
                 data.m_craftingStation = PrefabManager.Instance.GetCraftingStation(station.Value);
                 data.m_minStationLevel = stationLevel.Value;
                 data.m_resources = materials.Value.ToRequirements(':');
+                ItemManager.Instance.AddRecipe(recipe); // Back in if a setting took it out
             }
             else
             {
