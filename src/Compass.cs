@@ -256,11 +256,11 @@ internal class Compass
         {
             try
             {
-                var biomeCsv = (Heightmap.Biome)Enum.Parse(typeof(Heightmap.Biome), key);
+                var biome = (Heightmap.Biome)Enum.Parse(typeof(Heightmap.Biome), key);
 
                 if (value == "All")
                 {
-                    _malfunctionConditions[biomeCsv] = null;
+                    _malfunctionConditions[biome] = null;
                     continue;
                 }
 
@@ -269,7 +269,7 @@ internal class Compass
                 if (!weatherNames.All(w => environments.Any(e => e.m_name == w)))
                     throw new Exception("Invalid weather");
 
-                _malfunctionConditions[biomeCsv] = environments.FindAll(e => weatherNames.Contains(e.m_name)).ToArray();
+                _malfunctionConditions[biome] = environments.FindAll(e => weatherNames.Contains(e.m_name)).ToArray();
             }
             catch (Exception ex)
             {
@@ -395,10 +395,10 @@ internal class Compass
         }
 
         var malfunctionAmt = (float)(Time.timeAsDouble - _malfunctionTime);
-        var scratch = _northAngle - Mathf.Sin(malfunctionAmt * 0.25f) * 360;
-        var scratch2 = _headingAngle - Mathf.Sin(malfunctionAmt * -0.5f) * 360;
-        _needle.transform.eulerAngles = new Vector3(0, 0, scratch);
-        _heading.transform.eulerAngles = new Vector3(0, 0, scratch2);
+        var needleAngle = _northAngle - Mathf.Sin(malfunctionAmt * 0.25f) * 360;
+        var headingAngle = _headingAngle - Mathf.Sin(malfunctionAmt * -0.5f) * 360;
+        _needle.transform.eulerAngles = new Vector3(0, 0, needleAngle);
+        _heading.transform.eulerAngles = new Vector3(0, 0, headingAngle);
     }
 
     private void UpdateSunPosition()
@@ -555,14 +555,14 @@ internal class Compass
 
     private void ShrinkCompass(float scale)
     {
-        var scale1 = _root.transform.localScale;
-        _isRadarShrunk = scale1.x <= scale + CompassConstants.AnimErrMargin;
+        var currentScale = _root.transform.localScale;
+        _isRadarShrunk = currentScale.x <= scale + CompassConstants.AnimErrMargin;
 
         if (_isRadarShrunk) return;
 
         SmallMap.localPosition = SmallMap.localPosition.SmoothMove(CompassConstants.PositionShrink);
 
-        _root.transform.localScale = scale1.SmoothScale(scale);
+        _root.transform.localScale = currentScale.SmoothScale(scale);
 
         var windTransform = _windIcon.transform;
         windTransform.localScale = windTransform.localScale.SmoothScale(scale - 0.3f);
@@ -570,14 +570,14 @@ internal class Compass
 
     private void ExpandCompass(float scale)
     {
-        var scale1 = _root.transform.localScale;
-        _isRadarExpanded = scale1.x >= scale - CompassConstants.AnimErrMargin;
+        var currentScale = _root.transform.localScale;
+        _isRadarExpanded = currentScale.x >= scale - CompassConstants.AnimErrMargin;
 
         if (_isRadarExpanded) return;
 
         SmallMap.localPosition = SmallMap.localPosition.SmoothMove(CompassConstants.PositionInit);
 
-        _root.transform.localScale = scale1.SmoothScale(scale);
+        _root.transform.localScale = currentScale.SmoothScale(scale);
 
         var windTransform = _windIcon.transform;
         windTransform.localScale = windTransform.localScale.SmoothScale(1 / scale);

@@ -65,12 +65,12 @@ internal static class CompassItem
         item.ItemPrefab.GetComponentInChildren<MeshRenderer>().transform.localScale *= scale3D;
 
         // Untouchable item behavior
-        var itemData = item.ItemDrop.m_itemData.m_shared;
-        itemData.m_movementModifier = 0f;
-        itemData.m_useDurability = false;  //Disable Durability under all scenarios
-        itemData.m_canBeReparied = false;   //Disable repairing of our navigation device. It's too powerful to just repair if it gets broken.
-        itemData.m_maxQuality = 1;          //Disable Quality, we don't want level 2 navigation devices.
-        itemData.m_value = 0;               // Just wanted to zero this out
+        var shared = item.ItemDrop.m_itemData.m_shared;
+        shared.m_movementModifier = 0f;
+        shared.m_useDurability = false;  //Disable Durability under all scenarios
+        shared.m_canBeReparied = false;   //Disable repairing of our navigation device. It's too powerful to just repair if it gets broken.
+        shared.m_maxQuality = 1;          //Disable Quality, we don't want level 2 navigation devices.
+        shared.m_value = 0;               // Just wanted to zero this out
     }
 
     private static Action AddCraftingItem(string prefabName, string basePrefabName, Sprite? icon, string label, string description, float weight,

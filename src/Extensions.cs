@@ -11,7 +11,7 @@ internal static class Extensions
     public static Vector3 SmoothScale(this Vector3 v, float scale) => SmoothMove(v, Vector3.one * scale);
     public static Vector3 SmoothMove(this Vector3 orig, Vector3 target)
     {
-        var tmp = Vector3.zero;
-        return Vector3.SmoothDamp(orig, target, ref tmp, .05f);
+        var velocity = Vector3.zero;
+        return Vector3.SmoothDamp(orig, target, ref velocity, .05f);
     }
 }
