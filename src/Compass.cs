@@ -75,13 +75,13 @@ internal class Compass
         m.m_smallRoot.GetComponent<Image>().enabled = false;
         m.m_mapImageSmall.enabled = false;
 
-        m.m_mapSmall.transform.localScale = Vector2.one * 1.4f;
+        m.m_mapSmall.transform.localScale = Vector2.one * CompassConstants.RenderScale;
         m.m_mapSmall.transform.localPosition = CompassConstants.PositionInit;
 
         _root = new GameObject("ZenCompass_Root");
         _root.transform.SetParent(SmallMap, false);
         _root.transform.SetAsFirstSibling();
-        _root.transform.localScale = Vector3.one * 2;
+        _root.transform.localScale = Vector3.one * CompassConstants.CompassScale;
 
         _ship = Object.Instantiate(Minimap.instance.m_smallShipMarker.gameObject, _root.transform);
         _ship.transform.localScale = Vector3.one * 2;
@@ -123,7 +123,7 @@ internal class Compass
         Plugin.Log.Info("Unloading");
         if (!Minimap.instance) return;
 
-        _root.transform.localScale = Vector3.one * 2;
+        _root.transform.localScale = Vector3.one * CompassConstants.CompassScale;
         Minimap.instance.m_pinRootSmall.gameObject.SetActive(true);
         Minimap.instance.m_pinRootSmall.SetParent(_originalPinRootParent);
         Object.Destroy(_root);
@@ -317,7 +317,7 @@ internal class Compass
         {
             if (_isRadarEmptyForDuration)
             {
-                if (Time.timeAsDouble - _radarEmptyTimestamp > 5)
+                if (Time.timeAsDouble - _radarEmptyTimestamp > CompassConstants.ShrinkDelayWhenEmpty)
                     _viewMode = SmallOrLarge;
             }
             else

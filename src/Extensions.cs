@@ -12,6 +12,6 @@ internal static class Extensions
     public static Vector3 SmoothMove(this Vector3 orig, Vector3 target)
     {
         var velocity = Vector3.zero;
-        return Vector3.SmoothDamp(orig, target, ref velocity, .05f);
+        return Vector3.SmoothDamp(orig, target, ref velocity, CompassConstants.AnimTime);
     }
 }
