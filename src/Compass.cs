@@ -215,14 +215,13 @@ internal class Compass
 
         _lastMalfunctionCheckTime = Time.timeAsDouble;
 
-        var conditions = _malfunctionConditions;
         var currentBiome = Player.m_localPlayer.GetCurrentBiome();
         var currentEnv = EnvMan.instance.GetCurrentEnvironment();
 
-        bool inTargetBiome = conditions.Keys.Any(biome => biome.HasFlag(currentBiome));
+        bool inTargetBiome = _malfunctionConditions.Keys.Any(biome => biome.HasFlag(currentBiome));
 
         bool IsTargetEnv(Heightmap.Biome biome) =>
-            conditions.TryGetValue(biome, out var envConditions) &&
+            _malfunctionConditions.TryGetValue(biome, out var envConditions) &&
             (envConditions == null || envConditions.Any(env => env.m_name == currentEnv?.m_name));
 
         bool inTargetEnv = IsTargetEnv(Heightmap.Biome.All) || IsTargetEnv(currentBiome);
@@ -439,18 +438,16 @@ internal class Compass
         else
             _ringImage.overrideSprite = null;
 
-        if (_isDarkMode & isDaylight && !inInterior)
+        if (_isDarkMode && isDaylight && !inInterior)
         {
-            var col = new Color(1f, 1f, 1f);
-            AdjustAmbiance(col);
+            AdjustAmbiance(Color.white);
 
             _isDarkMode = false;
         }
 
         if (!_isDarkMode && (!isDaylight || inInterior))
         {
-            var col = new Color32(0, 127, 255, 255);
-            AdjustAmbiance(col);
+            AdjustAmbiance(new Color32(0, 127, 255, 255));
 
             _isDarkMode = true;
         }
@@ -549,8 +546,6 @@ internal class Compass
             default:
                 throw new ArgumentOutOfRangeException(nameof(_viewMode), _viewMode, "ViewMode Unknown");
         }
-
-        return;
     }
 
     private void ShrinkCompass(float scale)

@@ -54,6 +54,7 @@ public struct Quaternion
 public struct Color(float r, float g, float b, float a = 1f)
 {
     public float r = r, g = g, b = b, a = a;
+    public static Color white => new(1f, 1f, 1f);
 }
 
 public struct Color32(byte r, byte g, byte b, byte a)
