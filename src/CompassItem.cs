@@ -41,13 +41,13 @@ internal static class CompassItem
             AddCraftingItem(PrefabNameCompass, "ShieldFlametal", compassIcon, "$item_compass", "$item_compass_description", .3f,
                 Configs.CraftingStationCompass, Configs.CraftingStationLevelCompass, Configs.CraftingMaterialsCompass, Configs.CraftingEnabledCompass,
                 out var compassItem),
-            AddCraftingItem(PrefabNameSunstone, "FlametalOre", baseItemForIcon!.GetIcon(), "$item_sunstone", "$item_sunstone_description", .3f,
+            AddCraftingItem(PrefabNameSunstone, "FlametalOre", baseItemForIcon.GetIcon(), "$item_sunstone", "$item_sunstone_description", .3f,
                 Configs.CraftingStationSunstone, Configs.CraftingStationLevelSunstone, Configs.CraftingMaterialsSunstone, Configs.CraftingEnabledSunstone,
                 out var sunstoneItem)
         };
 
         // Apply the compass texture to the item's model
-        compassItem!.ApplyTextureToPrefab(compassIcon!.texture, 0.25f, Vector2.one * 2, new Vector2(0.1f, -0.85f), ItemAttachName);
+        compassItem.ApplyTextureToPrefab(compassIcon!.texture, 0.25f, Vector2.one * 2, new Vector2(0.1f, -0.85f), ItemAttachName);
 
         InitPrefabItem(sunstoneItem, .25f);
         return () => entries.Do(sync => sync());
@@ -83,9 +83,9 @@ internal static class CompassItem
         {
             Name = label,
             Description = description,
-            CraftingStation = station!.Value,
-            MinStationLevel = stationLevel!.Value,
-            Requirements = materials!.Value.ToRequirementConfigs(':'),
+            CraftingStation = station.Value,
+            MinStationLevel = stationLevel.Value,
+            Requirements = materials.Value.ToRequirementConfigs(':'),
             Icons = icon ? new[] { icon } : null,
             StackSize = 1,
             Weight = weight,
