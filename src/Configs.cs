@@ -175,10 +175,10 @@ internal static class Configs
 
         CraftingMaterialsCompass = Config.Define(true, "Crafting", "Item Compass - Materials", new StringList
             {
-                $"ZenSunstone:{1}",
-                $"FineWood:{4}",
-                $"Crystal:{2}",
-                $"IronNails:{1}",
+                "ZenSunstone:1",
+                "FineWood:4",
+                "Crystal:2",
+                "IronNails:1",
             },
             "The materials required to craft the compass, an advanced navigation aid.\r\n" +
             "The idea is to pair this mod with ZenMap and experience the first portion of the game with no compass.\r\n" +
@@ -202,7 +202,7 @@ internal static class Configs
 
         CraftingMaterialsSunstone = Config.Define(true, "Crafting", "Item Sunstone - Materials", new StringList
             {
-                $"Ruby:{1}",
+                "Ruby:1",
             },
             "The materials required to craft the sunstone.\r\n" +
             "[restart required for changes to take effect]");
